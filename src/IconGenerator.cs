@@ -55,7 +55,7 @@ public static class IconGenerator
                 // innermost.
                 float s = rSize + i * size * 0.015f;
                 using (var glowPath = CreateRoundedRectanglePath(mid - s, mid - s, s * 2, s * 2, s * 0.4f))
-                using (var glowPen = new System.Drawing.Pen(System.Drawing.Color.FromArgb(25 * i, 0, 198, 255), size * 0.03f))
+                using (var glowPen = new System.Drawing.Pen(System.Drawing.Color.FromArgb(25 * (4 - i), 0, 198, 255), size * 0.03f))
                 {
                     g.DrawPath(glowPen, glowPath);
                 }

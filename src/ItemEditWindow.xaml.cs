@@ -32,11 +32,12 @@ namespace ORSMPad
             // ── パス・種別・タイトル ────────────────────────────────
             if (_isMultiple)
             {
-                TypeLabel.Text = "MULTIPLE";
                 TitleTextBox.IsEnabled   = false;
                 TitleTextBox.Text        = "(複数選択中)";
                 PathTextBox.IsEnabled    = false;
                 PathTextBox.Text         = "(複数選択中)";
+                // Set after the path box, whose TextChanged would otherwise overwrite the label.
+                TypeLabel.Text = "MULTIPLE";
                 ArgumentsTextBox.IsEnabled = false;
                 DeleteFileButton.IsEnabled = false;
                 LaunchCountTextBlock.Text  = "起動回数: (複数選択中)";
@@ -44,8 +45,8 @@ namespace ORSMPad
             else
             {
                 // An item with no path shows as BLANK even when its stored Type says otherwise.
-                TypeLabel.Text           = (string.IsNullOrEmpty(firstItem.TargetPath) || firstItem.Type == ItemType.Blank) ? "BLANK" : firstItem.Type.ToString().ToUpper();
                 PathTextBox.Text         = firstItem.TargetPath;
+                TypeLabel.Text           = (string.IsNullOrEmpty(firstItem.TargetPath) || firstItem.Type == ItemType.Blank) ? "BLANK" : firstItem.Type.ToString().ToUpper();
                 TitleTextBox.Text        = firstItem.Title;
                 ArgumentsTextBox.Text    = firstItem.Arguments;
                 LaunchCountTextBlock.Text = $"起動回数: {firstItem.LaunchCount} 回";
@@ -215,22 +216,29 @@ namespace ORSMPad
 
         private void PathTextBox_TextChanged(object sender, TextChangedEventArgs e) => SetTypeLabel(PathTextBox.Text.Trim());
 
+        private void SetTypeLabel(string path, LauncherItem? item = null)
+        {
+            var type = GetItemType(path);
+            TypeLabel.Text = type.ToString().ToUpper();
+            if (item != null) item.Type = type;
+        }
+
         /// <summary>
         /// The checks run in order and the first match wins. A folder whose name ends in ".exe" is
         /// FOLDER, and an existing folder found before the URL test stays FOLDER.
         /// </summary>
-        private void SetTypeLabel(string path, LauncherItem? item = null)
+        public static ItemType GetItemType(string path)
         {
-            if (string.IsNullOrEmpty(path))                                { TypeLabel.Text = "BLANK";       if (item != null) item.Type = ItemType.Blank;       return; }
-            if (Directory.Exists(path))                                    { TypeLabel.Text = "FOLDER";      if (item != null) item.Type = ItemType.Folder;      return; }
+            if (string.IsNullOrEmpty(path))                                return ItemType.Blank;
+            if (Directory.Exists(path))                                    return ItemType.Folder;
             if (path.StartsWith("http://", StringComparison.OrdinalIgnoreCase) ||
                 path.StartsWith("https://", StringComparison.OrdinalIgnoreCase) ||
-                path.EndsWith(".url", StringComparison.OrdinalIgnoreCase))   { TypeLabel.Text = "URL";         if (item != null) item.Type = ItemType.Url;         return; }
+                path.EndsWith(".url", StringComparison.OrdinalIgnoreCase))   return ItemType.Url;
             if (path.EndsWith(".exe", StringComparison.OrdinalIgnoreCase) ||
                 path.EndsWith(".bat", StringComparison.OrdinalIgnoreCase) ||
                 path.EndsWith(".cmd", StringComparison.OrdinalIgnoreCase) ||
-                path.EndsWith(".lnk", StringComparison.OrdinalIgnoreCase))   { TypeLabel.Text = "APPLICATION"; if (item != null) item.Type = ItemType.Application; return; }
-                                                                           TypeLabel.Text = "FILE";        if (item != null) item.Type = ItemType.File;
+                path.EndsWith(".lnk", StringComparison.OrdinalIgnoreCase))   return ItemType.Application;
+                                                                           return ItemType.File;
         }
     }
 }
