@@ -18,6 +18,8 @@ namespace ORSMPad
         private readonly bool _isMultiple;
         public List<GroupSelectViewModel> GroupViewModels { get; set; } = new List<GroupSelectViewModel>();
         private readonly List<TabGroupItem> _allTabs;
+        /// <summary>Each tab's toggle state when the dialog opened.</summary>
+        private readonly Dictionary<TabGroupItem, bool> _initialBelonging = new Dictionary<TabGroupItem, bool>();
 
         public ItemEditWindow(List<LauncherItem> items, IEnumerable<TabGroupItem> tabs)
         {
@@ -64,9 +66,11 @@ namespace ORSMPad
                 // The count shown on each toggle leaves out blank slots.
                 int count = tab.Items.Count(i => !string.IsNullOrWhiteSpace(i.TargetPath));
                 // Membership is judged only by the first item's path. In multi-select, every
-                // toggle therefore starts from that item's state.
+                // toggle therefore starts from that item's state, and OK applies only the toggles
+                // that were changed.
                 bool isBelonging = !string.IsNullOrEmpty(firstNorm) &&
                                    tab.Items.Any(i => NormalizePath(i.TargetPath).Equals(firstNorm, StringComparison.OrdinalIgnoreCase));
+                _initialBelonging[tab] = isBelonging;
                 GroupViewModels.Add(new GroupSelectViewModel
                 {
                     Header      = tab.Header,
@@ -133,6 +137,11 @@ namespace ORSMPad
             }
 
             Func<string, string> NormalizePath = p => (p ?? string.Empty).Trim().TrimEnd('\\', '/');
+            // In multi-select the fields also start from the first item, so only changed fields
+            // are applied to all items.
+            bool setComment = !_isMultiple || CommentTextBox.Text != _targetItems[0].Comment;
+            bool setRunAsAdmin = !_isMultiple || RunAsAdminCheckBox.IsChecked != _targetItems[0].RunAsAdmin;
+            bool setHideInFilter = !_isMultiple || HideFilterCheckBox.IsChecked != _targetItems[0].HideInFilter;
 
             foreach (var item in _targetItems)
             {
@@ -152,9 +161,9 @@ namespace ORSMPad
                     item.IsLinkBroken = !exists;
                     item.IconSource   = IconExtractor.GetIconOrThumbnail(item.TargetPath, item.Type);
                 }
-                item.Comment      = CommentTextBox.Text;
-                item.RunAsAdmin   = RunAsAdminCheckBox.IsChecked ?? false;
-                item.HideInFilter = HideFilterCheckBox.IsChecked ?? false;
+                if (setComment)      item.Comment      = CommentTextBox.Text;
+                if (setRunAsAdmin)   item.RunAsAdmin   = RunAsAdminCheckBox.IsChecked ?? false;
+                if (setHideInFilter) item.HideInFilter = HideFilterCheckBox.IsChecked ?? false;
 
                 // ── 各タブの所属状態との同期 ──
                 string norm = NormalizePath(item.TargetPath);
@@ -163,6 +172,7 @@ namespace ORSMPad
                 foreach (var vm in GroupViewModels)
                 {
                     var tab = vm.TargetTab;
+                    if (_isMultiple && vm.IsBelonging == _initialBelonging[tab]) continue;
                     bool isCurrentlyInTab = tab.Items.Any(i => NormalizePath(i.TargetPath).Equals(norm, StringComparison.OrdinalIgnoreCase));
 
                     if (vm.IsBelonging && !isCurrentlyInTab)
