@@ -27,11 +27,11 @@ namespace ORSMPad
             set { _runAsAdmin = value; OnPropertyChanged(); }
         }
 
-        private bool _isHideFilter = false;
+        private bool _hideInFilter = false;
         public bool HideInFilter 
         { 
-            get => _isHideFilter;
-            set { _isHideFilter = value; OnPropertyChanged(); }
+            get => _hideInFilter;
+            set { _hideInFilter = value; OnPropertyChanged(); }
         }
 
         private ImageSource? _iconSource = null;
