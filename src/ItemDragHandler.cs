@@ -21,7 +21,7 @@ namespace ORSMPad
             {
                 var json = JsonSerializer.Serialize(items);
                 // The prefix is followed by the JSON array of the selected items.
-                dragInfo.Data = "ORSMPAD_ITEMS_JSON:" + json;
+                dragInfo.Data = MainWindow.ItemsDataPrefix + json;
                 dragInfo.Effects = DragDropEffects.Copy | DragDropEffects.Move;
             }
         }

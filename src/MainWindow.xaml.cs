@@ -20,7 +20,7 @@ namespace ORSMPad
     public partial class MainWindow : Window
     {
         /// <summary>ItemDragHandler puts this before the JSON array of the dragged items.</summary>
-        private const string ItemsDataPrefix = "ORSMPAD_ITEMS_JSON:";
+        public const string ItemsDataPrefix = "ORSMPAD_ITEMS_JSON:";
         private const int HotkeyId = 1;
         private const int WM_HOTKEY = 0x0312;
 
